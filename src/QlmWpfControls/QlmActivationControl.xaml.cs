@@ -99,7 +99,7 @@ namespace QlmWpfControls
         public void OnQlmEvaluate(object sender, EventArgs e)
         {
             var newEventArgs = new Events.EvaluationRoutedEventArgs();
-            newEventArgs.RoutedEvent = QlmCloseEvent;
+            newEventArgs.RoutedEvent = QlmEvaluateEvent;
             newEventArgs.Source = this;
             newEventArgs.Cancel = false;
             RaiseEvent(newEventArgs);
@@ -108,7 +108,7 @@ namespace QlmWpfControls
         public void OnQlmOfflineActivation(object sender, EventArgs e)
         {
             var newEventArgs = new Events.OfflineActivationRoutedEventArgs();
-            newEventArgs.RoutedEvent = QlmEvaluateEvent;
+            newEventArgs.RoutedEvent = QlmOfflineActivationEvent;
             newEventArgs.Source = this;
             newEventArgs.IsOnline = !IsOnline;
             newEventArgs.QlmLicenseStatus = QlmLicenseStatus;
@@ -145,7 +145,7 @@ namespace QlmWpfControls
         public static DependencyProperty QlmFormatLicenseKeyProperty = DependencyProperty.Register("QlmFormatLicenseKey", typeof(bool), typeof(QlmActivationControl));
         public static DependencyProperty QlmFavorMachineLevelLicenseKeyProperty = DependencyProperty.Register("QlmFavorMachineLevelLicenseKey", typeof(bool), typeof(QlmActivationControl), new PropertyMetadata(false, new PropertyChangedCallback(FavorMachineLevelLicenseKeyChanged)));
         private static DependencyProperty QlmUserDataProperty = DependencyProperty.Register("QlmUserData", typeof(string), typeof(QlmActivationControl), new PropertyMetadata(string.Empty));
-        private static DependencyProperty LicenseActivationStatusProperty = DependencyProperty.Register("LicenseActivationStatus", typeof(Nullable<ActivationUi.ActivationState>), typeof(QlmActivationControl), new PropertyMetadata(null));
+        private static DependencyProperty LicenseActivationStatusProperty = DependencyProperty.Register("LicenseActivationStatus", typeof(Nullable<ActivationStatus>), typeof(QlmActivationControl), new PropertyMetadata(null));
         public static DependencyProperty QlmLogoTextProperty = DependencyProperty.Register("QlmLogoText", typeof(string), typeof(QlmActivationControl), new PropertyMetadata(QlmActivationControlUserInterface.LogoText));
         public static DependencyProperty QlmLogoImageProperty = DependencyProperty.Register("QlmLogoImage", typeof(ImageSource), typeof(QlmActivationControl), new FrameworkPropertyMetadata(new BitmapImage(new Uri("pack://application:,,,/QlmWpfControls;component/Images/logo.png")), FrameworkPropertyMetadataOptions.AffectsRender, null, null));
         public static DependencyProperty QlmLogoFontFamilyProperty = DependencyProperty.Register("QlmLogoFontFamily", typeof(FontFamily), typeof(QlmActivationControl), new PropertyMetadata(new FontFamily("<font family>")));
@@ -435,9 +435,9 @@ namespace QlmWpfControls
             set { SetValue(QlmUserDataProperty, value); }
         }
 
-        private Nullable<ActivationUi.ActivationState> LicenseActivationStatus
+        private Nullable<ActivationStatus> LicenseActivationStatus
         {
-            get { return (Nullable<ActivationUi.ActivationState>)GetValue(LicenseActivationStatusProperty); }
+            get { return (Nullable<ActivationStatus>)GetValue(LicenseActivationStatusProperty); }
             set { SetValue(LicenseActivationStatusProperty, value); }
         }
 
@@ -753,7 +753,7 @@ namespace QlmWpfControls
                 if (string.IsNullOrEmpty(activationKey))
                 {
                     ResultMessage = QlmActivationControlUserInterface.MsgMissingLicenseKey;
-                    LicenseActivationStatus = ActivationUi.ActivationState.Failed;
+                    LicenseActivationStatus = ActivationStatus.eActivationError;
                     return;
                 }
 
@@ -776,7 +776,7 @@ namespace QlmWpfControls
                     if (string.IsNullOrEmpty(computerKey))
                     {
                         ResultMessage = QlmActivationControlUserInterface.MsgMissingComputerKey;
-                        LicenseActivationStatus = ActivationUi.ActivationState.Failed;
+                        LicenseActivationStatus = ActivationStatus.eActivationError;
                         return;
                     }
 
@@ -810,7 +810,7 @@ namespace QlmWpfControls
                         QlmComputerKey = string.Empty;
                     }
 
-                    LicenseActivationStatus = ActivationUi.ActivationState.Success;
+                    LicenseActivationStatus = ActivationStatus.eActivated;
 
                     bool machineLevelStored = true;
                     bool userLevelStored = true;
@@ -833,14 +833,14 @@ namespace QlmWpfControls
                 else
                 {
                     ResultMessage = String.Format("{0}{1}{2}", QlmActivationControlUserInterface.MsgActivationStatusError, System.Environment.NewLine, strCustomMessagge);
-                    LicenseActivationStatus = ActivationUi.ActivationState.Failed;
+                    LicenseActivationStatus = ActivationStatus.eActivationError;
                 }
             }
 
             catch (Exception ex)
             {
                 ResultMessage = String.Format("{0}{1}{2}", QlmActivationControlUserInterface.MsgActivationStatusError, System.Environment.NewLine, ex.Message);
-                LicenseActivationStatus = ActivationUi.ActivationState.Failed;
+                LicenseActivationStatus = ActivationStatus.eActivationError;
             }
 
             OnQlmActivate(sender, e);
@@ -878,7 +878,7 @@ namespace QlmWpfControls
                     {
                         ResultMessage = QlmActivationControlUserInterface.MsgActivationStatusSuccessful;
                         QlmComputerKey = licenseInfo.ComputerKey;
-                        LicenseActivationStatus = ActivationUi.ActivationState.Success;
+                        LicenseActivationStatus = ActivationStatus.eActivated;
                         licenseInfo.LicenseKey = cachedActivationKey;
 
                         bool machineLevelStored = true;
@@ -899,7 +899,7 @@ namespace QlmWpfControls
                     else
                     {
                         ResultMessage = String.Format("{0}{1}{2}", QlmActivationControlUserInterface.MsgActivationStatusError, System.Environment.NewLine, result);
-                        LicenseActivationStatus = ActivationUi.ActivationState.Failed;
+                        LicenseActivationStatus = ActivationStatus.eActivationError;
                     }
                 }
                 else
@@ -908,7 +908,7 @@ namespace QlmWpfControls
 
                     ResultMessage = String.Format("{0}{1}{2}", QlmActivationControlUserInterface.MsgActivationStatusError, System.Environment.NewLine, result);
 
-                    LicenseActivationStatus = ActivationUi.ActivationState.Failed;
+                    LicenseActivationStatus = ActivationStatus.eActivationError;
                 }
 
             }
@@ -919,7 +919,7 @@ namespace QlmWpfControls
 
                 ResultMessage = String.Format("{0}{1}{2}", QlmActivationControlUserInterface.MsgActivationStatusError, System.Environment.NewLine, eggre.Message);
 
-                LicenseActivationStatus = ActivationUi.ActivationState.Failed;
+                LicenseActivationStatus = ActivationStatus.eActivationError;
 
                 return;
 
@@ -965,7 +965,7 @@ namespace QlmWpfControls
                 {
                     if (updateStatus)
                     {
-                        LicenseActivationStatus = ActivationUi.ActivationState.Failed;
+                        LicenseActivationStatus = ActivationStatus.eActivationError;
                     }
                     flag = false;
                 }
@@ -978,7 +978,7 @@ namespace QlmWpfControls
                         {
                             if (updateStatus)
                             {
-                                LicenseActivationStatus = ActivationUi.ActivationState.Failed;
+                                LicenseActivationStatus = ActivationStatus.eActivationError;
                             }
                             flag = false;
                         }
@@ -986,7 +986,7 @@ namespace QlmWpfControls
                         {
                             if (updateStatus)
                             {
-                                LicenseActivationStatus = ActivationUi.ActivationState.Success;
+                                LicenseActivationStatus = ActivationStatus.eActivated;
                             }
                             flag = true;
                         }
@@ -994,7 +994,7 @@ namespace QlmWpfControls
 
                     if (license.RequiresActivation(license.LicenseType))
                     {
-                        LicenseActivationStatus = ActivationUi.ActivationState.NeedsActivation;
+                        LicenseActivationStatus = ActivationStatus.eNotActivated;
                         result = license.GetLongLicenseKeyMessage(licenseKey, (int)QlmLicenseLib.ELicenseStatus.EKeyNeedsActivation);
                         flag = true;
                     }
@@ -1002,7 +1002,7 @@ namespace QlmWpfControls
                     {
                         if (updateStatus)
                         {
-                            LicenseActivationStatus = ActivationUi.ActivationState.Success;
+                            LicenseActivationStatus = ActivationStatus.eActivated;
                         }
                         result = QlmActivationControlUserInterface.MsgActivationStatusSuccessful;
                         if (this.license.LicenseType != QlmLicenseLib.ELicenseType.Generic)
@@ -1019,7 +1019,7 @@ namespace QlmWpfControls
                 }
                 else
                 {
-                    LicenseActivationStatus = default(Nullable<ActivationUi.ActivationState>);
+                    LicenseActivationStatus = default(Nullable<ActivationStatus>);
                     ResultMessage = string.Empty;
                 }
             }
@@ -1106,7 +1106,7 @@ namespace QlmWpfControls
 
                 if (settings.Length > 0)
                 {
-                    settings = StringEncryptor.Decrypt(settings, ItemConverter.ToBytes(KeySource.GetKey()), IvProvider.GetIv());
+                    settings = StringDecryptor.Decrypt(settings, ItemConverter.Convert(KeySource.GetKey()), IvProvider.GetIv());
 
                     string[] proxyValues = settings.Split(new char[] { ';' }, StringSplitOptions.None);
 
@@ -1128,9 +1128,9 @@ namespace QlmWpfControls
                         {
                             try
                             {
-                                license.ProxyHost = proxyValues[4];
+                                license.ProxyHost = proxyHost = proxyValues[4];
 
-                                license.ProxyPort = Convert.ToInt32(proxyValues[5].Trim(), 10);
+                                license.ProxyPort = proxyPort = Convert.ToInt32(proxyValues[5].Trim(), 10);
                             }
 
                             catch
@@ -1226,13 +1226,13 @@ namespace QlmWpfControls
             dialog.AccentColor = QlmHeaderBackColor;
             dialog.HighlightColor = QlmGlowColor;
 
-            var settings = new ActivationUi.LoginSettings
+            var settings = new ProxySettings
             {
                 Password = proxyPwd,
-                Server = proxyDomain,
-                IsEnabled = proxyEnabled,
-                Host = proxyHost,
-                Port = proxyPort,
+                Domain = proxyDomain,
+                UseProxyServer = proxyEnabled,
+                ProxyServerAddress = proxyHost,
+                PortNumber = proxyPort,
                 UserName = proxyUser
             };
 
@@ -1243,21 +1243,21 @@ namespace QlmWpfControls
 
             if (dialogResult.HasValue && dialogResult.Value)
             {
-                proxyEnabled = settings.IsEnabled;
+                proxyEnabled = settings.UseProxyServer;
                 proxyUser = settings.UserName;
-                proxyDomain = settings.Server;
+                proxyDomain = settings.Domain;
                 proxyPwd = settings.Password;
-                proxyHost = settings.Host;
+                proxyHost = settings.ProxyServerAddress;
 
-                if (settings.Port >= 0 && settings.Port <= 65535)
+                if (settings.PortNumber >= 0 && settings.PortNumber <= 65535)
                 {
-                    proxyPort = settings.Port;
+                    proxyPort = settings.PortNumber;
                 }
 
                 if (proxyEnabled)
                 {
                     license.ProxyUser = settings.UserName;
-                    license.ProxyDomain = settings.Server;
+                    license.ProxyDomain = settings.Domain;
                     license.ProxyPassword = SecureStringReader.Read(settings.Password);
                     license.UseProxy = true;
                 }
@@ -1276,9 +1276,9 @@ namespace QlmWpfControls
                     license.UseProxy = true;
                 }
 
-                string proxySettings = string.Format("{0};{1};{2};{3};{4};{5}", settings.IsEnabled, settings.UserName, settings.Server, SecureStringReader.Read(settings.Password), settings.Host, settings.Port);
+                string proxySettings = string.Format("{0};{1};{2};{3};{4};{5}", settings.UseProxyServer, settings.UserName, settings.Domain, SecureStringReader.Read(settings.Password), settings.ProxyServerAddress, settings.PortNumber);
 
-                proxySettings = StringDecryptor.Encrypt(proxySettings, ItemConverter.ToBytes(KeySource.GetKey()), IvProvider.GetIv());
+                proxySettings = StringEncryptor.Encrypt(proxySettings, ItemConverter.Convert(KeySource.GetKey()), IvProvider.GetIv());
 
                 bool machineLevelStored = true;
                 bool userLevelStored = true;
