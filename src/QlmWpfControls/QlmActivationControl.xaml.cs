@@ -1276,7 +1276,7 @@ namespace QlmWpfControls
                     license.UseProxy = true;
                 }
 
-                string proxySettings = string.Format("{0};{1};{2};{3};{4};{5}", settings.UseProxyServer, settings.UserName, settings.Domain, SecureStringReader.Read(settings.Password), settings.ProxyServerAddress, settings.PortNumber);
+                string proxySettings = string.Format("{0};{1};{2};{3};{4};{5}", settings.UseProxyServer, settings.UserName, settings.Domain, SecureStringReader.Read(settings.Password), settings.ProxyServerAddress, proxyPort);
 
                 proxySettings = StringEncryptor.Encrypt(proxySettings, ItemConverter.Convert(KeySource.GetKey()), IvProvider.GetIv());
 
