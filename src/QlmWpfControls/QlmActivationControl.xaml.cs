@@ -164,7 +164,7 @@ namespace QlmWpfControls
         public static DependencyProperty QlmPanelHeaderVisibleProperty = DependencyProperty.Register("QlmPanelHeaderVisible", typeof(bool), typeof(QlmActivationControl), new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.AffectsRender));
         private static DependencyProperty ActivationKeyProperty = DependencyProperty.Register("ActivationKey", typeof(string), typeof(QlmActivationControl), new PropertyMetadata(new PropertyChangedCallback(ActivationKeyChanged)));
         private static DependencyProperty QlmComputerKeyProperty = DependencyProperty.Register("QlmComputerKey", typeof(string), typeof(QlmActivationControl));
-        private static DependencyProperty IsOnlineProperty = DependencyProperty.Register("IsOnline", typeof(bool), typeof(QlmActivationControl), new PropertyMetadata(true, new PropertyChangedCallback(InOnlineChanged)));
+        private static DependencyProperty IsOnlineProperty = DependencyProperty.Register("IsOnline", typeof(bool), typeof(QlmActivationControl), new PropertyMetadata(true, new PropertyChangedCallback(IsOnlineChanged)));
         public static DependencyPropertyKey QlmIsLicenseValidReadOnlyPropertyKey = DependencyProperty.RegisterReadOnly("QlmIsLicenseValid", typeof(bool), typeof(QlmActivationControl), new PropertyMetadata(false));
         public static readonly DependencyProperty QlmIsLicenseValidReadonlyProperty = QlmIsLicenseValidReadOnlyPropertyKey.DependencyProperty;
         public static DependencyProperty QlmLicenseTypeProperty = DependencyProperty.Register("QlmLicenseType", typeof(LicenseTypeEnum), typeof(QlmActivationControl), new PropertyMetadata(new PropertyChangedCallback(MarkLicenseDirty)));
@@ -606,7 +606,7 @@ namespace QlmWpfControls
             set { SetValue(IsOnlineProperty, value); }
         }
 
-        private static void InOnlineChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        private static void IsOnlineChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var customControl = (QlmActivationControl)d;
             if (customControl.IsOnline)
@@ -791,18 +791,18 @@ namespace QlmWpfControls
                     }
                 }
 
-                string strCustomMessagge = string.Empty;
-                if (license.ActivateLicense(activationKey, computerKey, computerID, out strCustomMessagge))
+                string customMessage = string.Empty;
+                if (license.ActivateLicense(activationKey, computerKey, computerID, out customMessage))
                 {
 
-                    if (string.IsNullOrEmpty(strCustomMessagge))
+                    if (string.IsNullOrEmpty(customMessage))
                     {
 
                         ResultMessage = QlmActivationControlUserInterface.MsgActivationStatusSuccessful;
                     }
                     else 
                     {
-                        ResultMessage = strCustomMessagge;
+                        ResultMessage = customMessage;
                     }
 
                     if (license.LicenseType == QlmLicenseLib.ELicenseType.Generic)
@@ -832,7 +832,7 @@ namespace QlmWpfControls
                 }
                 else
                 {
-                    ResultMessage = String.Format("{0}{1}{2}", QlmActivationControlUserInterface.MsgActivationStatusError, System.Environment.NewLine, strCustomMessagge);
+                    ResultMessage = String.Format("{0}{1}{2}", QlmActivationControlUserInterface.MsgActivationStatusError, System.Environment.NewLine, customMessage);
                     LicenseActivationStatus = ActivationStatus.eActivationError;
                 }
             }
@@ -913,11 +913,11 @@ namespace QlmWpfControls
 
             }
 
-            catch (System.Exception eggre)
+            catch (System.Exception ex)
             {
                 QlmLicenseStatus = QlmLicenseLib.ELicenseStatus.EKeyInvalid;
 
-                ResultMessage = String.Format("{0}{1}{2}", QlmActivationControlUserInterface.MsgActivationStatusError, System.Environment.NewLine, eggre.Message);
+                ResultMessage = String.Format("{0}{1}{2}", QlmActivationControlUserInterface.MsgActivationStatusError, System.Environment.NewLine, ex.Message);
 
                 LicenseActivationStatus = ActivationStatus.eActivationError;
 
