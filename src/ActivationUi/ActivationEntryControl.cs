@@ -202,23 +202,23 @@ namespace ActivationUi
 			}
 
 			var strVal = value.ToString();
-			int dateAsInt;
-			if (!int.TryParse(strVal, out dateAsInt))
+			int intValue;
+			if (!int.TryParse(strVal, out intValue))
 			{
 				return DependencyProperty.UnsetValue;
 			}
 
-			if (dateAsInt < 0)
+			if (intValue < 0)
 			{
 				return DependencyProperty.UnsetValue;
 			}
 
-			if (dateAsInt > System.UInt16.MaxValue)
+			if (intValue > System.UInt16.MaxValue)
 			{
 				return DependencyProperty.UnsetValue;
 			}
 
-			return dateAsInt.ToString();
+			return intValue.ToString();
 		}
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -1249,7 +1250,7 @@ namespace QlmWpfControls
                 proxyPwd = settings.Password;
                 proxyHost = settings.ProxyServerAddress;
 
-                if (settings.PortNumber >= 0 && settings.PortNumber <= 65535)
+                if (settings.PortNumber >= IPEndPoint.MinPort && settings.PortNumber <= IPEndPoint.MaxPort)
                 {
                     proxyPort = settings.PortNumber;
                 }
