@@ -19,8 +19,8 @@ namespace QlmWpfControls
         protected int productID = 1;
         protected int majorVersion = 1;
         protected string productName = QlmWpfControls.Properties.Resources.ProductName;
-        protected internal SecureString encryptionKey = EmptySecureString.Create();
-        protected internal SecureString persistenceKey = EmptySecureString.Create();
+        protected internal SecureString encryptionKey = new SecureString();
+        protected internal SecureString persistenceKey = new SecureString();
         protected string webServiceUrl = QlmWpfControls.Properties.Resources.WebServiceUrl;
         internal string computerId = string.Empty;
         protected string qlmVersion = QlmWpfControls.Properties.Resources.ControlVersion;
@@ -30,8 +30,8 @@ namespace QlmWpfControls
         protected QlmLicenseLib.EStoreKeysTo storeKeysTo = QlmLicenseLib.EStoreKeysTo.ERegistry;
         protected QlmLicenseLib.EStoreKeysOptions storeKeysOption = QlmLicenseLib.EStoreKeysOptions.EStoreKeysPerUser | QlmLicenseLib.EStoreKeysOptions.EStoreKeysPerMachine;
         protected bool evaluationPerUser = true;
-        protected internal SecureString communicationEncryptionKey = EmptySecureString.Create();
-        private SecureString encryptedCommunicationKey = EmptySecureString.Create();
+        protected internal SecureString communicationEncryptionKey = new SecureString();
+        private SecureString encryptedCommunicationKey = new SecureString();
         internal bool licenseDefinitionDirty = true;
         protected string evaluationLicenseKey = string.Empty;
         protected string overrideKeyStoreRegistry = string.Empty;
@@ -506,7 +506,7 @@ namespace QlmWpfControls
         internal string GetLicenseTypeLabel()
         {
             string computerID = string.Empty;
-            if (this.licenseType != 0)
+            if (this.licenseType != LicenseTypeEnum.ComputerName)
             {
                 if (this.licenseType == LicenseTypeEnum.UserDefined)
                 {
@@ -514,7 +514,7 @@ namespace QlmWpfControls
                 }
                 return computerID;
             }
-            return LicenseTypeNames.GetMachineName();
+            return Environment.MachineName;
         }
 
         // Events
